@@ -1,0 +1,25 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+
+namespace WhatWatchersWant {
+    interface IAsyncDrawee : System.IDisposable {
+        Rectangle Rectangle { get; }
+        /// <summary>
+        /// Null presumably distinguishes an undetermined animation state from true or false.
+        /// </summary>
+        bool? Animation { get; }
+        int Frame { get; set; }
+        int NumberFrames { get; }
+
+        /// <summary>
+        /// Calc is declared apart from Draw, so drawing can use results computed earlier.
+        /// </summary>
+        void Calc();
+        void Draw(Graphics g, Rectangle dist);
+        void Draw(Graphics g, RectangleF dist, RectangleF src);
+        void RotateFlip(RotateFlipType type);
+        void Save(string filename, ImageFormat format);
+        void Animate();
+        void StopAnimate();
+	}
+}
