@@ -195,6 +195,7 @@ namespace WhatWatchersWant
     public void RotateFlip(SD::RotateFlipType type)
     {
       Image.RotateFlip(type);
+      _Rectangle = new SD::Rectangle(0, 0, Image.Width, Image.Height);
     }
 
     public void Save(string filename, ImageFormat format)

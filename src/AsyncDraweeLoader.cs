@@ -55,9 +55,11 @@ namespace WhatWatchersWant
     // ファイルを文字列配列に読み込む
     private static string GetPlaneTextFromFile(string path)
     {
+      // Opened here, so a missing file throws FileNotFoundException itself on every platform.
       using (var rtb = new RichTextBox())
+      using (var stream = File.OpenRead(path))
       {
-        rtb.LoadFile(path, RichTextBoxStreamType.PlainText);
+        rtb.LoadFile(stream, RichTextBoxStreamType.PlainText);
         return rtb.Text;
       }
     }
@@ -238,7 +240,7 @@ namespace WhatWatchersWant
               }
             }
           }
-          catch (Exception e) when (e is OutOfMemoryException || e is NotSupportedException)
+          catch (Exception e) when (e is OutOfMemoryException || e is NotSupportedException || e is FileNotFoundException)
           {
             // With forced reading on, an unreadable file is still rendered as text.
             if (ReadingForcedly)

@@ -4,7 +4,10 @@ namespace WhatWatchersWant {
 
         internal static string ToNTFSPath(string path) {
             // Adds the prefix only when absent, so converting an already long-form path leaves it
-            // unchanged.
+            // unchanged; Unix paths take no prefix.
+            if (System.Environment.OSVersion.Platform == System.PlatformID.Unix) {
+                return path;
+            }
             return (path.StartsWith(NTFS_PATH_HEADER) ? string.Empty : NTFS_PATH_HEADER) + path;
         }
 

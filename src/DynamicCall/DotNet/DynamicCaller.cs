@@ -26,7 +26,7 @@ namespace WhatWatchersWant.DynamicCall.DotNet {
             return LoadModule(moduleName).Get(typeName).Call(methodName, args);
         }
 
-        public object Call(string moduleName, string typeName, object instance, string methodName, object[] args) {
+        public object Call(string moduleName, string typeName, object instance, string methodName, params object[] args) {
             return LoadModule(moduleName).Get(typeName).Call(instance, methodName, args);
         }
 
