@@ -23,8 +23,8 @@ namespace WhatWatchersWant
     {
       Cursor = cursor;
       // The drawee reports the cursor's own size at the origin, so zooming and layout treat it
-      // like a small image.
-      _Rectangle = new Rectangle(default(Point), Cursor.Size);
+      // like a small image. Mono reports no size for standard cursors; the system's is taken then.
+      _Rectangle = new Rectangle(default(Point), Cursor.Size.IsEmpty ? SystemInformation.CursorSize : Cursor.Size);
     }
 
     /// <summary>
