@@ -16,7 +16,7 @@ namespace WhatWatchersWant
     internal List<string> Files = new List<string>();
     internal int Current;
 
-    private Help Help;
+    internal Help Help;
 
     // 保存形式（SaveFileDialog の Filter と同じ順）
     private static readonly SD::Imaging.ImageFormat[] SaveFormats = { SD::Imaging.ImageFormat.Png, SD::Imaging.ImageFormat.Jpeg, SD::Imaging.ImageFormat.Bmp, SD::Imaging.ImageFormat.Gif, SD::Imaging.ImageFormat.Tiff };
