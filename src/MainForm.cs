@@ -74,7 +74,7 @@ namespace WhatWatchersWant
     private void ShowFile(int index)
     {
       Current = index < 0 ? Files.Count - 1 : index >= Files.Count ? 0 : index;
-      Text = Path.GetFileName(CurrentFile) ?? Name;
+      Text = Path.GetFileName(CurrentFile) ?? Text;
       Invalidate();
     }
 
@@ -126,11 +126,15 @@ namespace WhatWatchersWant
             drawee.Frame += 1;
           }
           break;
+        // libgdiplus loses a plain flip of a picture already drawn; a transpose (Rotate90FlipX)
+        // and a turn make the same flip.
         case Keys.H:
-          drawee.RotateFlip(SD::RotateFlipType.RotateNoneFlipX);
+          drawee.RotateFlip(SD::RotateFlipType.Rotate90FlipX);
+          drawee.RotateFlip(SD::RotateFlipType.Rotate90FlipNone);
           break;
         case Keys.V:
-          drawee.RotateFlip(SD::RotateFlipType.RotateNoneFlipY);
+          drawee.RotateFlip(SD::RotateFlipType.Rotate90FlipX);
+          drawee.RotateFlip(SD::RotateFlipType.Rotate270FlipNone);
           break;
         case Keys.R:
           drawee.RotateFlip(SD::RotateFlipType.Rotate90FlipNone);

@@ -27,7 +27,7 @@ namespace WhatWatchersWant.Tests
       return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
     }
 
-    // Left half red, right half blue.
+    // Top-left quarter red, the rest blue.
     private static string WritePng(string folder, string name)
     {
       var path = Path.Combine(folder, name);
@@ -35,7 +35,7 @@ namespace WhatWatchersWant.Tests
       using (var g = Graphics.FromImage(bitmap))
       {
         g.Clear(Color.Blue);
-        g.FillRectangle(Brushes.Red, 0, 0, 4, 6);
+        g.FillRectangle(Brushes.Red, 0, 0, 4, 3);
         bitmap.Save(path, ImageFormat.Png);
       }
       return path;
@@ -83,7 +83,7 @@ namespace WhatWatchersWant.Tests
       Assert.Equal(new[] { a, b }, form.Files);
       Assert.Equal(1, form.Current);
       Assert.Equal(new Rectangle(0, 0, 8, 6), Shown(form).Rectangle);
-      Assert.Equal(Color.Red.ToArgb(), Render(Shown(form)).GetPixel(1, 3).ToArgb());
+      Assert.Equal(Color.Red.ToArgb(), Render(Shown(form)).GetPixel(1, 1).ToArgb());
     }
 
     [Fact]
@@ -156,15 +156,20 @@ namespace WhatWatchersWant.Tests
     }
 
     [Fact]
-    public void RTurnsThePictureRight()
+    public void RTurnsThePictureRightAndVHFlipIt()
     {
       var form = Open(WritePng(NewFolder(), "a.png"));
-      Press(form, Keys.R);
-      using (var bitmap = Render(Shown(form)))
+      // Each key is pressed after the picture has been drawn; the red quarter goes where it belongs.
+      foreach (var step in new[] { Tuple.Create(Keys.R, 4, 1), Tuple.Create(Keys.V, 4, 6), Tuple.Create(Keys.H, 1, 6) })
       {
-        Assert.Equal(new Size(6, 8), bitmap.Size);
-        Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(3, 1).ToArgb());
-        Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(3, 6).ToArgb());
+        Render(Shown(form)).Dispose();
+        Press(form, step.Item1);
+        using (var bitmap = Render(Shown(form)))
+        {
+          Assert.Equal(new Size(6, 8), bitmap.Size);
+          Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(step.Item2, step.Item3).ToArgb());
+          Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(5 - step.Item2, 7 - step.Item3).ToArgb());
+        }
       }
     }
 
