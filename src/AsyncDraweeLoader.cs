@@ -202,7 +202,7 @@ namespace WhatWatchersWant
                   new string[] { filename }
                 ) as SD::Image;
               }
-              catch (System.Reflection.TargetInvocationException e1) when (e1.InnerException is FileNotFoundException || e1.InnerException is DirectoryNotFoundException)
+              catch (System.Reflection.TargetInvocationException e1) when (e1.InnerException is IOException || e1.InnerException is UnauthorizedAccessException)
               {
                 image = null;
               }
@@ -240,7 +240,7 @@ namespace WhatWatchersWant
               }
             }
           }
-          catch (Exception e) when (e is OutOfMemoryException || e is NotSupportedException || e is FileNotFoundException)
+          catch (Exception e) when (e is OutOfMemoryException || e is NotSupportedException || e is IOException || e is UnauthorizedAccessException)
           {
             // With forced reading on, an unreadable file is still rendered as text.
             if (ReadingForcedly)
@@ -273,8 +273,8 @@ namespace WhatWatchersWant
                 image = new Bitmap((int)size.Width, (int)size.Height);
               }
 
-              // ファイルが見つからない場合メッセージつきで表示する
-              catch (FileNotFoundException)
+              // ファイルが見つからないか開けない場合メッセージつきで表示する
+              catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
               {
                 planeText = "ファイルが見つかりませんでした。";
                 size = tmpg.MeasureString(planeText, font);

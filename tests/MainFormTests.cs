@@ -106,11 +106,19 @@ namespace WhatWatchersWant.Tests
       var txt = Path.Combine(folder, "missing.txt");
       var png = Path.Combine(folder, "missing.png");
       var a = WritePng(folder, "a.png");
-      var form = Open(txt, png, a);
+      // A file that another program holds open cannot be read either.
+      var locked = Path.Combine(folder, "locked.txt");
+      File.WriteAllText(locked, "x");
+      MainForm form;
+      using (File.Open(locked, FileMode.Open, FileAccess.Read, FileShare.None))
+      {
+        form = Open(txt, png, locked, a);
+      }
       using (var g = Graphics.FromHwnd(form.Handle))
       {
         var size = g.MeasureString("ファイルが見つかりませんでした。", form.Font);
         Assert.Equal(new Size((int)size.Width, (int)size.Height), form.Loader.Get(txt).Rectangle.Size);
+        Assert.Equal(new Size((int)size.Width, (int)size.Height), form.Loader.Get(locked).Rectangle.Size);
         Assert.False(form.Loader.IsExist(png));
         Assert.True(form.Loader.IsLoaded(a));
       }
