@@ -102,40 +102,50 @@ namespace WhatWatchersWant
       }
     }
 
+    // The worker thread replaces and removes entries, so each reader holds the map's lock.
     public bool IsExist(string filename)
     {
-      return filename != null && Drawees.ContainsKey(filename);
+      lock (Drawees)
+      {
+        return filename != null && Drawees.ContainsKey(filename);
+      }
     }
 
     public bool IsLoaded(string filename)
     {
-      return IsExist(filename) && Drawees[filename] != null;
+      lock (Drawees)
+      {
+        return IsExist(filename) && Drawees[filename] != null;
+      }
     }
 
     public IAsyncDrawee Get(string filename)
     {
-      // When fixed display is on, unknown files show the "no" cursor and pending ones the wait
-      // cursor; otherwise both draw nothing.
-      if (ShowingFixedDrawee)
+      lock (Drawees)
       {
-        if (!IsExist(filename))
+        // When fixed display is on, unknown files show the "no" cursor and pending ones the wait
+        // cursor; otherwise both draw nothing.
+        if (ShowingFixedDrawee)
         {
-          return ErrorDrawee;
+          if (!IsExist(filename))
+          {
+            return ErrorDrawee;
+          }
+          else
+          {
+            return Drawees[filename] ?? LoadingDrawee;
+          }
         }
         else
         {
-          return Drawees[filename] ?? LoadingDrawee;
-        }
-      }
-      else
-      {
-        if (!IsExist(filename))
-        {
-          return EmptyDrawee;
-        }
-        else
-        {
-          return Drawees[filename] ?? EmptyDrawee;
+          if (!IsExist(filename))
+          {
+            return EmptyDrawee;
+          }
+          else
+          {
+            return Drawees[filename] ?? EmptyDrawee;
+          }
         }
       }
     }
@@ -302,7 +312,10 @@ namespace WhatWatchersWant
             // The callback gets the entry's current value, null here, and the entry is dropped so
             // the file counts as unknown afterwards.
             updated(Drawees[filename]);
-            Drawees.Remove(filename);
+            lock (Drawees)
+            {
+              Drawees.Remove(filename);
+            }
             continue;
           }
 
@@ -316,7 +329,10 @@ namespace WhatWatchersWant
             image = tmp;
           }
 
-          Drawees[filename] = new AsyncDraweeImage(image, wicDecoder, updated);
+          lock (Drawees)
+          {
+            Drawees[filename] = new AsyncDraweeImage(image, wicDecoder, updated);
+          }
           // An aborted run still stores the drawee so the caller's Dispose frees it, but does not
           // notify the UI.
           if (!IsAborted)
