@@ -179,7 +179,7 @@ namespace WhatWatchersWant
         {
           if (IsAborted)
           {
-            return;
+            break;
           }
 
           // Extensions are compared lower-cased, so the lists are expected to hold lower-case
@@ -243,6 +243,17 @@ namespace WhatWatchersWant
                 }
                 catch (Exception e2)
                 {
+                  // A decoder made before the failure is released, and no drawee gets it.
+                  if (wicDecoder != null)
+                  {
+                    DynamicCaller.Call(
+                      "3-Ws_wic.dll",
+                      "WhatWatchersWant.WIC.WICDecoder",
+                      wicDecoder,
+                      "Dispose"
+                    );
+                    wicDecoder = null;
+                  }
                   // Any WIC failure becomes NotSupportedException so the outer catch treats it as
                   // unreadable.
                   throw new NotSupportedException("", e2);
@@ -340,6 +351,9 @@ namespace WhatWatchersWant
             updated(Drawees[filename]);
           }
         }
+        // The clones that Start handed over are this run's own.
+        font.Dispose();
+        foreground.Dispose();
       }
 
       internal void Abort()
