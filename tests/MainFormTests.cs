@@ -14,6 +14,13 @@ namespace WhatWatchersWant.Tests
   {
     private readonly List<MainForm> Forms = new List<MainForm>();
 
+    // The runner starts a timer as the process ends; Mono aborts when that is the first timer and
+    // its scheduler is still being set up, so one is set up here.
+    static MainFormTests()
+    {
+      new System.Threading.Timer(_ => { }).Dispose();
+    }
+
     // Closing is what disposes the loader and stops its animations.
     public void Dispose()
     {
