@@ -5,7 +5,7 @@ namespace WhatWatchersWant {
     interface IAsyncDrawee : System.IDisposable {
         Rectangle Rectangle { get; }
         /// <summary>
-        /// Null presumably distinguishes an undetermined animation state from true or false.
+        /// Null when the drawee cannot animate; otherwise whether its animation is running.
         /// </summary>
         bool? Animation { get; }
         int Frame { get; set; }
